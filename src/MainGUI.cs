@@ -19,6 +19,8 @@ using System.Windows.Forms;
 
 namespace torneTec.EIF.GUI.Base
 {
+  using Container = torneTec.EIF.Datamanager.Container;
+  using Object = torneTec.EIF.Object.Object;
   public class MainGUI : Form, IFMainGUI
   {
     #region Fields
@@ -293,6 +295,7 @@ namespace torneTec.EIF.GUI.Base
       this.toolStripTextBoxFilter.MaxLength = 100;
       this.toolStripTextBoxFilter.Name = "toolStripTextBoxFilter";
       this.toolStripTextBoxFilter.Size = new System.Drawing.Size(150, 24);
+      this.toolStripTextBoxFilter.TextBox.MinimumSize = new System.Drawing.Size(150, 0);
       this.toolStripTextBoxFilter.ToolTipText = "Wildcard Filter text";
       this.toolStripTextBoxFilter.Leave += new System.EventHandler(this.toolStripTextBoxFilter_Leave);
       this.toolStripTextBoxFilter.KeyDown += new System.Windows.Forms.KeyEventHandler(this.toolStripTextBoxFilter_KeyDown);
@@ -372,6 +375,9 @@ namespace torneTec.EIF.GUI.Base
       this.tabControlRight = new CustomTabCtrl(this, false);
 
       this.checkBoxSearchCaseSensitive = new System.Windows.Forms.CheckBox();
+      this.checkBoxSearchCaseSensitive.Text = "Match case";
+      this.checkBoxSearchCaseSensitive.Size = new System.Drawing.Size(120, 22);
+      this.toolStrip.Items.Insert(this.toolStrip.Items.IndexOf(this.toolStripButtonClearFilter) + 1, new ToolStripControlHost(this.checkBoxSearchCaseSensitive));
 
       this.mainPanel.SuspendLayout();
       this.HorizontalSplit.Panel1.SuspendLayout();
