@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,8 +12,10 @@ using torneTec.EIF.GUI.Views;
 using torneTec.EIF.GUI.Base;
 using torneTec.EIF.Messages.Definitions.Interfaces;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("torneTec.EIF.Tests.ExitTestsLast", "EIF.Tests")]
 
 namespace torneTec.EIF.Tests
 {
@@ -26,20 +29,38 @@ namespace torneTec.EIF.Tests
     public static readonly string Example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "project.xml");
     private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+    private static MainGUI window;
+
     /// <summary>
-    /// Clears the object registry, starts Program.Main with args and waits for the window.
+    /// The program, started once as its Main joins it with the example project on the command
+    /// line, on a thread of its own; the tests share it, as Mono runs one such window reliably.
     /// </summary>
-    public static MainGUI Start(params string[] args)
+    public static MainGUI Window
     {
-      IDictionary objects = (IDictionary)typeof(Object).GetField("objects", Any).GetValue(null);
-      objects.Clear();
-      Thread thread = new Thread(() => Program.Main(args));
-      thread.SetApartmentState(ApartmentState.STA);
-      thread.IsBackground = true;
-      thread.Start();
-      MainGUI gui = null;
-      Wait(() => objects.Contains("torneTec.EIF.MainGUI") && (gui = Object.GetInterface<MainGUI>(objects["torneTec.EIF.MainGUI"])) != null && gui.IsHandleCreated);
-      Wait(() => Run(gui, () => gui.Visible) && (args.Length == 0 || Log(gui).Contains(args[0])));
+      get
+      {
+        if (window != null)
+          return window;
+        IDictionary objects = (IDictionary)typeof(Object).GetField("objects", Any).GetValue(null);
+        Thread thread = new Thread(() => Program.Main(new[] { Example }));
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.IsBackground = true;
+        thread.Start();
+        MainGUI gui = null;
+        Wait(() => objects.Contains("torneTec.EIF.MainGUI") && (gui = Object.GetInterface<MainGUI>(objects["torneTec.EIF.MainGUI"])) != null && gui.IsHandleCreated);
+        Wait(() => Run(gui, () => gui.Visible) && Log(gui).Contains(Example + " opened."));
+        return window = gui;
+      }
+    }
+
+    /// <summary>
+    /// Opens a project in the shared window, which also clears the steps, the filters and the
+    /// search buffer that a test before may have left.
+    /// </summary>
+    public static MainGUI Open(string path = null)
+    {
+      MainGUI gui = Window;
+      Run(gui, () => Library().OpenProject(path ?? Example));
       return gui;
     }
 
@@ -199,6 +220,17 @@ namespace torneTec.EIF.Tests
     {
       Run(form, () => form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == buttonText).PerformClick());
       Assert.True(opener.AsyncWaitHandle.WaitOne(20000), "timed out");
+    }
+  }
+
+  /// <summary>
+  /// Runs ExitTests last: closing the window ends the program that the other tests share.
+  /// </summary>
+  public class ExitTestsLast : ITestCollectionOrderer
+  {
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+    {
+      return testCollections.OrderBy(collection => collection.DisplayName.Contains(nameof(ExitTests)));
     }
   }
 }

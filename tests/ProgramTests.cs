@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using torneTec.EIF.Datamanager;
 using torneTec.EIF.GUI.Base;
 using Xunit;
 
@@ -13,7 +15,7 @@ namespace torneTec.EIF.Tests
     [Fact]
     public void StartShowsMenusPanesAndStartedMessage()
     {
-      MainGUI gui = Gui.Start();
+      MainGUI gui = Gui.Window;
       Assert.Equal(new[] { "File", "View", "Export", "Help" }, Gui.Run(gui, () => gui.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text.Replace("&", "")).ToArray()));
       Assert.Equal("Messages", Gui.Run(gui, () => Gui.Field<TabControl>(gui, "tabControlBottom").TabPages[0].Text));
       Assert.Contains("Info GUI.Base: Application started!", Gui.Log(gui));
@@ -22,7 +24,7 @@ namespace torneTec.EIF.Tests
     [Fact]
     public void AboutShowsNameAndVersionAndOkCloses()
     {
-      MainGUI gui = Gui.Start();
+      MainGUI gui = Gui.Window;
       IAsyncResult click = Gui.Click(gui, "Help", "About...");
       AboutBox about = Gui.Dialog<AboutBox>();
       Assert.Equal("ECU Interface Manager|Version 1.0.0.0", Gui.Run(about, () => string.Join("|", about.Controls.OfType<Label>().Select(l => l.Text))));
@@ -36,9 +38,10 @@ namespace torneTec.EIF.Tests
     [Fact]
     public void DebugFlagsAreKeptAndGateDebugMessages()
     {
-      MainGUI gui = Gui.Start();
-      Gui.Run(gui, () => Gui.Library().OpenProject(Gui.Example));
-      Assert.DoesNotContain(" Debug ", Gui.Log(gui));
+      Gui.Field<Container>(Gui.Library(), "flags").Set("DebugFlags", new List<string>());
+      string before = Gui.Log(Gui.Window);
+      MainGUI gui = Gui.Open();
+      Assert.DoesNotContain(" Debug ", Gui.Log(gui).Substring(before.Length));
 
       IAsyncResult click = Gui.Click(gui, "Help", "Debug Flags...");
       SetDebugFlags dialog = Gui.Dialog<SetDebugFlags>();
@@ -49,7 +52,7 @@ namespace torneTec.EIF.Tests
       Assert.Equal("GUI.Library, Other", Gui.Run(dialog, () => dialog.Controls.OfType<TextBox>().First().Text));
       Gui.Press(dialog, "Cancel", click);
 
-      Gui.Run(gui, () => Gui.Library().OpenProject(Gui.Example));
+      Gui.Open();
       Assert.Contains("Debug GUI.Library: OpenProject " + Gui.Example, Gui.Log(gui));
     }
 
@@ -62,7 +65,7 @@ namespace torneTec.EIF.Tests
       File.WriteAllText(viewer, "#!/bin/sh\necho \"$1\" >> \"" + folder + "/opened\"\n");
       Process.Start("chmod", "+x " + viewer).WaitForExit();
       Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", viewer);
-      MainGUI gui = Gui.Start();
+      MainGUI gui = Gui.Window;
 
       Gui.Click(gui, "Help", "Contents");
       Gui.Run(gui, () => Gui.Call(gui, "ProcessCmdKey", new Message(), Keys.F1));
@@ -72,11 +75,14 @@ namespace torneTec.EIF.Tests
       Assert.EndsWith("Help/EIF.html", page);
       Assert.True(File.Exists(page));
     }
+  }
 
+  public class ExitTests
+  {
     [Fact]
     public void ClosingWritesTheSessionMessagesToTheLog()
     {
-      MainGUI gui = Gui.Start();
+      MainGUI gui = Gui.Open();
       File.Delete("EIF.log");
       // The program ends itself a second after closing; the test host must go on.
       gui.FormClosed += delegate { Gui.Field<System.Timers.Timer>(gui, "exitTimer").Stop(); };
