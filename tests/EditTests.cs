@@ -22,7 +22,8 @@ namespace torneTec.EIF.Tests
 
     /// <summary>
     /// A module the node doesn't hold is added; Ctrl+Z and Ctrl+Y take it back and forth, each
-    /// button enabled only while it has a step, and each is reported as a Debug message.
+    /// button enabled only while it has a step, a new step drops what could be redone, and each is
+    /// reported as a Debug message.
     /// </summary>
     [Fact]
     public void DropAddsModuleAndUndoRedoTakeItBackAndForth()
@@ -46,6 +47,9 @@ namespace torneTec.EIF.Tests
       Assert.Contains("Debug GUI.Library: Drop: added CanTp in Body", log);
       Assert.Contains("Debug GUI.Library: Undo: Drop: added CanTp in Body", log);
       Assert.Contains("Debug GUI.Library: Redo: Drop: added CanTp in Body", log);
+      Key(gui, Keys.Control | Keys.Z);
+      Gui.Run(gui, () => Gui.Library().DropModule(Gui.Node(gui, "Engine"), Gui.Module(gui, "NvM 4.1")));
+      Assert.Equal("True/False", Buttons(gui));
     }
 
     /// <summary>
@@ -75,7 +79,7 @@ namespace torneTec.EIF.Tests
 
     /// <summary>
     /// Typed letters select the first node from the top whose text starts with them, in any case;
-    /// ClearSearchBuffer starts the search anew.
+    /// ClearSearchBuffer starts the search anew ("dc" would select Dcm).
     /// </summary>
     [Fact]
     public void TypingSelectsTheFirstNodeStartingWithTheLetters()
@@ -86,10 +90,12 @@ namespace torneTec.EIF.Tests
         Gui.Call(Gui.Tree(), "OnKeyPress", new KeyPressEventArgs(letter));
         return Gui.Tree().SelectedNode.Text;
       });
-      Assert.Equal("Dcm", type('d'));
-      Assert.Equal("DoorState", type('O'));
+      Assert.Equal("Dcm", type('D'));
+      Assert.Equal("DoorState", type('o'));
       Gui.Run(gui, () => gui.ClearSearchBuffer());
-      Assert.Equal("Rpm", type('r'));
+      Assert.Equal("Dcm", type('d'));
+      Gui.Run(gui, () => gui.ClearSearchBuffer());
+      Assert.Equal("CanIf", type('c'));
     }
 
     /// <summary>
