@@ -82,19 +82,24 @@ namespace torneTec.EIF.GUI.Library
     }
 
     /// <summary>
-    /// A file that can't be read as a project gives an Error message and leaves the project shown
-    /// as it was.
+    /// The progress dialog shows while the file is read. A file that can't be read as a project
+    /// gives an Error message and leaves the project shown as it was.
     /// </summary>
     public void OpenProject(string path)
     {
       mainGUI.ShowWaitCursor(true);
       IFMessagesProgress progress = Object.GetInterface<IFMessagesProgress>(Object.CreateObject<Object>("torneTec.EIF.WaitDialog"));
-      int progressHandle = progress.GetProgressHandle("Open Project", 2);
+      int progressHandle = progress.GetProgressHandle("Open Project", 1);
       progress.AddMessage(progressHandle, 1, null, "Reading {0}", path);
-      XmlDocument document = ReadProject(path);
-      if (document != null)
+      XmlDocument document = new XmlDocument();
+      string error = ReadProject(document, path);
+      progress.ReleaseProgressHandle(progressHandle);
+      if (error != null)
       {
-        progress.AddMessage(progressHandle, 2, null, "Showing the project");
+        messages.AddMessage(MessageType.Error, Sender, null, "Project {0} could not be opened: {1}", path, error);
+      }
+      else
+      {
         project = document;
         changed = false;
         filter = null;
@@ -106,7 +111,6 @@ namespace torneTec.EIF.GUI.Library
         messages.AddMessage(MessageType.Info, Sender, null, "Project {0} opened.", path);
         Debug("OpenProject {0}", path);
       }
-      progress.ReleaseProgressHandle(progressHandle);
       mainGUI.ShowWaitCursor(false);
     }
 
@@ -251,20 +255,19 @@ namespace torneTec.EIF.GUI.Library
     #endregion
     #region Project
 
-    private XmlDocument ReadProject(string path)
+    /// <summary>
+    /// Null when the file was read as a project, else why not.
+    /// </summary>
+    private static string ReadProject(XmlDocument document, string path)
     {
       try
       {
-        XmlDocument document = new XmlDocument();
         document.Load(path);
-        if (document.SelectSingleNode("/Project[Library and Configuration]") == null)
-          throw new XmlException("it is not a project file.");
-        return document;
+        return document.SelectSingleNode("/Project[Library and Configuration]") == null ? "it is not a project file." : null;
       }
       catch (Exception ex)
       {
-        messages.AddMessage(MessageType.Error, Sender, null, "Project {0} could not be opened: {1}", path, ex.Message);
-        return null;
+        return ex.Message;
       }
     }
 

@@ -10,7 +10,7 @@ namespace torneTec.EIF.Messages
 {
   /// <summary>
   /// The messages tool: keeps every message of the session, lists them in the "Messages" view at
-  /// the bottom of the main window and writes them to EIF.log on SaveLogMessages.
+  /// the bottom of the main window, newest first, and writes them to EIF.log on SaveLogMessages.
   /// </summary>
   public class MessagesTool : IFMessages, IFGUILibraryLoadControl
   {
@@ -34,10 +34,10 @@ namespace torneTec.EIF.Messages
       if (args != null && args.Length > 0)
         text = string.Format(text, args);
       messages.Add(string.Format("{0:yyyy-MM-dd HH:mm:ss} {1} {2}: {3}", DateTime.Now, type, sender, text));
-      ListViewItem item = listView.Items.Add(type.ToString());
+      // The newest message comes first, so that it shows without scrolling the list.
+      ListViewItem item = listView.Items.Insert(0, type.ToString());
       item.SubItems.Add(sender);
       item.SubItems.Add(text);
-      item.EnsureVisible();
     }
 
     public void SaveLogMessages()
