@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Xml;
 using torneTec.EIF.GUI.Library;
 using torneTec.EIF.GUI.Views;
+using torneTec.EIF.Messages;
 using torneTec.EIF.GUI.Base;
 using torneTec.EIF.Messages.Definitions.Interfaces;
 using Xunit;
@@ -48,7 +49,10 @@ namespace torneTec.EIF.Tests
         thread.Start();
         MainGUI gui = null;
         Wait(() => objects.Contains("torneTec.EIF.MainGUI") && (gui = Object.GetInterface<MainGUI>(objects["torneTec.EIF.MainGUI"])) != null && gui.IsHandleCreated);
-        Wait(() => Run(gui, () => gui.Visible) && Log(gui).Contains(Example + " opened."));
+        // No call into the window until the project is open: the wait dialog's thread pumps
+        // messages meanwhile, and Mono's X11 driver may deadlock between the two.
+        List<string> messages = Field<List<string>>(Get<MessagesTool>("torneTec.EIF.Messages"), "messages");
+        Wait(() => messages.ToArray().Any(message => message.EndsWith(Example + " opened.")));
         return window = gui;
       }
     }
