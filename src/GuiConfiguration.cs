@@ -178,15 +178,7 @@ namespace torneTec.EIF.GUI.Library
     public void SetMenuFile(MenuStrip menuStrip)
     {
       ToolStripMenuItem file = new ToolStripMenuItem("&File");
-      file.DropDownItems.Add("&Open Project...", null, delegate
-      {
-        using (OpenFileDialog dialog = new OpenFileDialog())
-        {
-          dialog.Filter = ProjectFilter;
-          if (dialog.ShowDialog() == DialogResult.OK)
-            OpenProject(dialog.FileName);
-        }
-      });
+      file.DropDownItems.Add("&Open Project...", null, delegate { AskForFile(new OpenFileDialog(), OpenProject); });
       file.DropDownItems.Add(new ToolStripSeparator());
       file.DropDownItems.Add("E&xit", null, delegate { menuStrip.FindForm().Close(); });
       menuStrip.Items.Add(file);
@@ -224,15 +216,7 @@ namespace torneTec.EIF.GUI.Library
     public void SetMenuExport(MenuStrip menuStrip)
     {
       ToolStripMenuItem export = new ToolStripMenuItem("&Export");
-      export.DropDownItems.Add("&Configuration...", null, delegate
-      {
-        using (SaveFileDialog dialog = new SaveFileDialog())
-        {
-          dialog.Filter = ProjectFilter;
-          if (dialog.ShowDialog() == DialogResult.OK)
-            ExportProject(dialog.FileName);
-        }
-      });
+      export.DropDownItems.Add("&Configuration...", null, delegate { AskForFile(new SaveFileDialog(), ExportProject); });
       menuStrip.Items.Add(export);
     }
 
@@ -251,6 +235,19 @@ namespace torneTec.EIF.GUI.Library
       help.DropDownItems.Add(new ToolStripSeparator());
       help.DropDownItems.Add("&About...", null, delegate { mainGUI.OpenAboutDlg(); });
       menuStrip.Items.Add(help);
+    }
+
+    /// <summary>
+    /// Asks for a project file with the dialog and hands the chosen path to use.
+    /// </summary>
+    private static void AskForFile(FileDialog dialog, Action<string> use)
+    {
+      using (dialog)
+      {
+        dialog.Filter = ProjectFilter;
+        if (dialog.ShowDialog() == DialogResult.OK)
+          use(dialog.FileName);
+      }
     }
     #endregion
     #region Project

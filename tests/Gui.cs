@@ -205,7 +205,7 @@ namespace torneTec.EIF.Tests
       return form;
     }
 
-    public static Form[] Forms()
+    private static Form[] Forms()
     {
       try
       {
