@@ -364,6 +364,7 @@ namespace torneTec.EIF.GUI.Library
       XmlElement selected = SelectedElement();
       tree.BeginUpdate();
       tree.Nodes.Clear();
+      tree.SelectedNode = null;
       AddNodes(tree.Nodes, project.DocumentElement["Configuration"], selected);
       tree.ExpandAll();
       tree.EndUpdate();

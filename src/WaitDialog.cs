@@ -210,7 +210,7 @@ namespace torneTec.EIF.GUI.Base
         lab.MaximumSize = new System.Drawing.Size(418, 0);
         lab.MinimumSize = new System.Drawing.Size(418, 0);
         lab.Name = "labelTask" + item;
-        lab.Size = new System.Drawing.Size(418, 13);
+        lab.Size = new System.Drawing.Size(418, 16);
         lab.Text = "";
         string text;
         if (senText.TryGetValue(item, out text))

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using torneTec.EIF.GUI.Base;
 using torneTec.EIF.GUI.Library;
+using torneTec.EIF.GUI.Views;
 using Xunit;
 
 namespace torneTec.EIF.Tests
@@ -41,15 +42,19 @@ namespace torneTec.EIF.Tests
     }
 
     /// <summary>
-    /// Enter applies the filter box, Esc clears it; with the case box checked "can*" leaves no
-    /// node and the label says so in red; opening a project clears the filter.
+    /// Enter applies the filter box, and Properties empties when it hides the selected node; Esc
+    /// clears it; with the case box checked "can*" leaves no node and the label says so in red;
+    /// opening a project clears the filter.
     /// </summary>
     [Fact]
     public void FilterBoxFiltersTheConfigurationTree()
     {
       MainGUI gui = Gui.Open();
+      ListView properties = (ListView)Gui.Get<PropertiesView>("torneTec.EIF.Views.Properties").Control;
+      Gui.Run(gui, () => Gui.Tree().SelectedNode = Gui.Tree().Nodes[0].Nodes[2]);
       Type(gui, "CAN*", Keys.Return);
       Gui.Wait(() => Gui.Nodes(gui) == "Engine(CanIf)");
+      Assert.Equal(0, Gui.Run(gui, () => properties.Items.Count));
       Type(gui, "CAN*", Keys.Escape);
       Assert.Equal("Engine(CanIf,Com,Rpm),Body(Dcm,DoorState)", Gui.Nodes(gui));
       Assert.Equal("hidden", Label(gui));
