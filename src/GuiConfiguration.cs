@@ -304,8 +304,8 @@ namespace torneTec.EIF.GUI.Library
       }
       IFMessagesReplace replace = Object.GetInterface<IFMessagesReplace>(Object.CreateObject<Object>("torneTec.EIF.ReplaceDialog"));
       replace.ShowMe("Do you want to replace the existing Software Module\n" + what + "\nwith the dropped one?");
-      while (!replace.ClosedMe())
-        Application.DoEvents();
+      // No messages are pumped here while the dialog's own thread pumps (see WaitDialog.workerThread).
+      System.Threading.SpinWait.SpinUntil(replace.ClosedMe);
       if (replace.GetDialogClosedResult() != DialogResult.OK)
       {
         Debug("Drop: kept " + what);

@@ -28,6 +28,8 @@ namespace torneTec.EIF.GUI.Base
     private object baseObject;
 
     private WaitDialog waitDlg;
+    // While it runs, the caller does not pump messages: Mono's X11 driver handles the X events of
+    // all windows on whichever thread pumps, with state shared between threads and not locked.
     private Thread workerThread;
     private bool doStop;
     private bool dialogShown;
@@ -259,7 +261,8 @@ namespace torneTec.EIF.GUI.Base
     /// </summary>
     public int GetProgressHandle(string sender, int stepCount)
     {
-      System.Windows.Forms.Application.DoEvents();
+      if (workerThread == null)
+        System.Windows.Forms.Application.DoEvents();
       Thread.Sleep(10);
       dialogHide = false;
 
@@ -451,7 +454,6 @@ namespace torneTec.EIF.GUI.Base
       if (item.StepInc != 0)
         item.CurrentValue = ApplyRangeCheck(item.StepInc * (stepNo));
       SetProgress(progressHandle, item.Sender + ":    " + newtext, item.CurrentValue);
-      System.Windows.Forms.Application.DoEvents();
       System.Threading.Thread.Sleep(10);
     }
 
@@ -469,7 +471,8 @@ namespace torneTec.EIF.GUI.Base
       else
         Mtx.ReleaseMutex();
       System.Threading.Thread.Sleep(10);
-      System.Windows.Forms.Application.DoEvents();
+      if (workerThread == null)
+        System.Windows.Forms.Application.DoEvents();
     }
 
     /// <summary>

@@ -53,8 +53,9 @@ namespace torneTec.EIF.Tests
     }
 
     /// <summary>
-    /// Dropping a module the node holds asks with the three-line question: No keeps the module,
-    /// Yes replaces its attributes, and undo restores them.
+    /// Dropping a module the node holds asks with the three-line question, the window's thread
+    /// pumping no messages meanwhile: No keeps the module, Yes replaces its attributes, and undo
+    /// restores them.
     /// </summary>
     [Fact]
     public void DropOfAHeldModuleAsksAndOnlyYesReplaces()
@@ -64,7 +65,9 @@ namespace torneTec.EIF.Tests
 
       IAsyncResult dropped = drop();
       ReplaceDialog dialog = Gui.Dialog<ReplaceDialog>();
+      IAsyncResult pumped = Gui.Later(gui, () => { });
       Assert.Equal(3, Gui.Run(dialog, () => dialog.Controls.OfType<Label>().Single().Text.Split('\n').Length));
+      Assert.False(pumped.AsyncWaitHandle.WaitOne(1000), "the window's thread pumps while the dialog's thread runs");
       Gui.Press(dialog, "No", dropped);
       Assert.Equal("4.1", Gui.Node(gui, "CanIf").GetAttribute("Version"));
       Assert.Equal("False/False", Buttons(gui));

@@ -49,8 +49,7 @@ namespace torneTec.EIF.Tests
         thread.Start();
         MainGUI gui = null;
         Wait(() => objects.Contains("torneTec.EIF.MainGUI") && (gui = Object.GetInterface<MainGUI>(objects["torneTec.EIF.MainGUI"])) != null && gui.IsHandleCreated);
-        // No call into the window until the project is open: the wait dialog's thread pumps
-        // messages meanwhile, and Mono's X11 driver may deadlock between the two.
+        // The tests begin once the start has opened the example project.
         List<string> messages = Field<List<string>>(Get<MessagesTool>("torneTec.EIF.Messages"), "messages");
         Wait(() => messages.ToArray().Any(message => message.EndsWith(Example + " opened.")));
         return window = gui;

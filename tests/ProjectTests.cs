@@ -86,31 +86,39 @@ namespace torneTec.EIF.Tests
 
     /// <summary>
     /// A bar per handle; a nested handle of the same thread moves its parent's bar; at most five
-    /// handles; the dialog closes when the last handle is released.
+    /// handles; the dialog closes when the last handle is released. Driven from the window's
+    /// thread, as OpenProject does, which pumps no messages while the dialog's own thread runs.
     /// </summary>
     [Fact]
     public void ProgressDialogNestsHandlesAndKeepsAtMostFive()
     {
       MainGUI gui = Gui.Window;
       WaitDialog waitDialog = Gui.Run(gui, () => Gui.Get<WaitDialog>("torneTec.EIF.WaitDialog"));
-      IFMessagesProgress progress = waitDialog;
-      int parent = progress.GetProgressHandle("Parent", 4);
-      progress.AddMessage(parent, 1, null, "step {0}", 1);
-      int child = progress.GetProgressHandle("Child", 4);
-      progress.AddMessage(child, 2, null, "half way");
+      string seen = Gui.Run(gui, () =>
+      {
+        IFMessagesProgress progress = waitDialog;
+        int parent = progress.GetProgressHandle("Parent", 4);
+        bool pumped = false;
+        gui.BeginInvoke(new Action(() => pumped = true));
+        progress.AddMessage(parent, 1, null, "step {0}", 1);
+        int child = progress.GetProgressHandle("Child", 4);
+        progress.AddMessage(child, 2, null, "half way");
 
-      Form dialog = Gui.Field<Form>(waitDialog, "waitDlg");
-      Func<string, Control> control = name => dialog.Controls.Cast<Control>().First(c => c.Name == name);
-      Assert.Equal(37, Gui.Run(dialog, () => ((ProgressBar)control("progressBarTask" + parent)).Value));
-      Assert.Equal(50, Gui.Run(dialog, () => ((ProgressBar)control("progressBarTask" + child)).Value));
-      Assert.Equal("Child:    half way", Gui.Run(dialog, () => control("labelTask" + child).Text));
+        Form dialog = Gui.Field<Form>(waitDialog, "waitDlg");
+        Func<string, Control> control = name => dialog.Controls.Cast<Control>().First(c => c.Name == name);
+        string bars = Gui.Run(dialog, () => ((ProgressBar)control("progressBarTask" + parent)).Value + "," +
+          ((ProgressBar)control("progressBarTask" + child)).Value + "," + control("labelTask" + child).Text);
 
-      int[] more = Enumerable.Range(0, 3).Select(i => progress.GetProgressHandle("More", 1)).ToArray();
-      Assert.Equal(new[] { 2, 3, 4 }, more);
-      Assert.Equal(-1, progress.GetProgressHandle("Sixth", 1));
-      foreach (int handle in more.Concat(new[] { child, parent }))
-        progress.ReleaseProgressHandle(handle);
-      Gui.Wait(() => Gui.Field<Form>(waitDialog, "waitDlg") == null);
+        int[] more = Enumerable.Range(0, 3).Select(i => progress.GetProgressHandle("More", 1)).ToArray();
+        bars += "," + string.Join(" ", more) + "," + progress.GetProgressHandle("Sixth", 1);
+        foreach (int handle in more.Concat(new[] { child }))
+          progress.ReleaseProgressHandle(handle);
+        bars += ", pumped: " + pumped;
+        progress.ReleaseProgressHandle(parent);
+        return bars;
+      });
+      Assert.Equal("37,50,Child:    half way,2 3 4,-1, pumped: False", seen);
+      Assert.Null(Gui.Field<Form>(waitDialog, "waitDlg"));
     }
   }
 }
