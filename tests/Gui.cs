@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -42,16 +41,15 @@ namespace torneTec.EIF.Tests
       {
         if (window != null)
           return window;
-        IDictionary objects = (IDictionary)typeof(Object).GetField("objects", Any).GetValue(null);
         Thread thread = new Thread(() => Program.Main(new[] { Example }));
         thread.SetApartmentState(ApartmentState.STA);
         thread.IsBackground = true;
         thread.Start();
         MainGUI gui = null;
-        Wait(() => objects.Contains("torneTec.EIF.MainGUI") && (gui = Object.GetInterface<MainGUI>(objects["torneTec.EIF.MainGUI"])) != null && gui.IsHandleCreated);
+        Wait(() => (gui = Forms().OfType<MainGUI>().FirstOrDefault(form => form.IsHandleCreated)) != null);
         // The tests begin once the start has opened the example project.
         List<string> messages = Field<List<string>>(Get<MessagesTool>("torneTec.EIF.Messages"), "messages");
-        Wait(() => messages.ToArray().Any(message => message.EndsWith(Example + " opened.")));
+        Wait(() => Run(gui, () => messages.Any(message => message.EndsWith(Example + " opened."))));
         return window = gui;
       }
     }
