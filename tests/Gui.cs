@@ -30,6 +30,7 @@ namespace torneTec.EIF.Tests
     private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
     private static MainGUI window;
+    private static Thread program;
 
     /// <summary>
     /// The program, started once as its Main joins it with the example project on the command
@@ -41,10 +42,13 @@ namespace torneTec.EIF.Tests
       {
         if (window != null)
           return window;
-        Thread thread = new Thread(() => Program.Main(new[] { Example }));
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.IsBackground = true;
-        thread.Start();
+        if (program == null)
+        {
+          program = new Thread(() => Program.Main(new[] { Example }));
+          program.SetApartmentState(ApartmentState.STA);
+          program.IsBackground = true;
+          program.Start();
+        }
         MainGUI gui = null;
         Wait(() => (gui = Forms().OfType<MainGUI>().FirstOrDefault(form => form.IsHandleCreated)) != null);
         // The tests begin once the start has opened the example project.
