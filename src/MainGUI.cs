@@ -600,8 +600,10 @@ namespace torneTec.EIF.GUI.Base
       {
         Application.Run(this);
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        IFMsg.AddMessage(MessageType.Error, "GUI.Base", null, ex.ToString(), new object[0]);
+        IFMsg.SaveLogMessages();
       }
     }
 
@@ -621,12 +623,15 @@ namespace torneTec.EIF.GUI.Base
     {
       AboutBox aboutBox = new AboutBox();
       aboutBox.ShowDialog();
+      aboutBox.Dispose();
     }
 
     public bool OpenSetDebugFlagsDlg(List<string> initial, out List<string> current)
     {
       SetDebugFlags dialog = new SetDebugFlags(initial);
-      if (dialog.ShowDialog() == DialogResult.OK)
+      DialogResult result = dialog.ShowDialog();
+      dialog.Dispose();
+      if (result == DialogResult.OK)
       {
         current = dialog.flags;
         return true;

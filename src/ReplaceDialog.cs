@@ -121,10 +121,14 @@ namespace torneTec.EIF.GUI.Base
     /// </summary>
     public void DialogShow()
     {
+      // A dialog that DialogClose has stopped is let close first, so its worker still sees doStop.
+      if (doStop && workerThread != null)
+        workerThread.Join();
       if (ReplaceDlg == null)
       {
         dialogShown = false;
         doStop = false;
+        dialogres = DialogResult.Cancel;
         workerThread = new Thread(new ThreadStart(ThreadWorker));
         workerThread.Start();
 
@@ -187,15 +191,15 @@ namespace torneTec.EIF.GUI.Base
       //at the end add an additional 35 pixel 
       //to leave enough space at the borders of the label
       string tmp = msgText;
-      // Expects at least two "\n" in the text: with fewer, IndexOf returns -1 and Substring(0, -1)
-      // throws. Each of the three lines is measured and the widest one is kept.
+      // Each of the three lines is measured and the widest one is kept. A text with fewer lines
+      // measures its last line again where a "\n" is missing.
       int nlPos= msgText.IndexOf("\n");
-      string firstLine = tmp.Substring(0, nlPos);
+      string firstLine = nlPos < 0 ? tmp : tmp.Substring(0, nlPos);
       int len1 = TextRenderer.MeasureText(firstLine, this.Font).Width;
 
       tmp = tmp.Substring(nlPos+1);
       nlPos= tmp.IndexOf("\n");
-      firstLine = tmp.Substring(0, nlPos);
+      firstLine = nlPos < 0 ? tmp : tmp.Substring(0, nlPos);
       int len2 = TextRenderer.MeasureText(firstLine, this.Font).Width;
       if (len1<len2)
         len1 = len2;

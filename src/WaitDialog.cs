@@ -85,6 +85,9 @@ namespace torneTec.EIF.GUI.Base
     
     public void Start()
     {
+      // A window that Stop is closing is waited out, so that a new one is shown for this handle.
+      while (doStop && workerThread != null)
+        Thread.Sleep(10);
       // Locking a boxed bool takes a new box on every call, so this lock gives no exclusion
       // between callers.
       lock ((object)updateDialog)
@@ -146,9 +149,12 @@ namespace torneTec.EIF.GUI.Base
     {
       // The window is torn down only when no handles remain; otherwise the bars are rebuilt for
       // the remaining senders and this call waits for the rebuild.
+      // Decided under Mtx, so that a handle taken meanwhile either is counted here or sees doStop.
+      Mtx.WaitOne();
       if (sendersObjs.Count == 0)
       {
         doStop = true;
+        Mtx.ReleaseMutex();
         System.Threading.Thread.Sleep(200);
         if (workerThread != null)
         {
@@ -158,6 +164,7 @@ namespace torneTec.EIF.GUI.Base
       }
       else
       {
+        Mtx.ReleaseMutex();
         lock ((object)updateDialog)
         {
           updateDialog = true;
@@ -245,11 +252,12 @@ namespace torneTec.EIF.GUI.Base
       waitDlg.ClientSize = new System.Drawing.Size(442, pt.Y + 8);
       waitDlg.MaximumSize = new System.Drawing.Size(450, waitDlg.ClientSize.Height + 26);
       waitDlg.MinimumSize = new System.Drawing.Size(waitDlg.MaximumSize.Width, waitDlg.MaximumSize.Height);
-      Mtx.ReleaseMutex();
+      // Cleared before Mtx is released, so a handle added after the loop above sets it again.
       lock ((object)updateDialog)
       {
         updateDialog = false;
       }
+      Mtx.ReleaseMutex();
       waitDlg.Invalidate();
       System.Windows.Forms.Application.DoEvents();
     }
@@ -394,6 +402,7 @@ namespace torneTec.EIF.GUI.Base
       }
 
       SenderObject item = sendersObjs[idx];
+      List<SenderObject> parents = sendersObjs.GetRange(0, idx);
       Mtx.ReleaseMutex();
 
       lock (item)
@@ -428,7 +437,7 @@ namespace torneTec.EIF.GUI.Base
         SenderObject newInstObj = item;
         while (--idx >= 0)
         {
-          SenderObject oldInstObj = sendersObjs[idx];
+          SenderObject oldInstObj = parents[idx];
           if (newInstObj.ThreadId == oldInstObj.ThreadId && oldInstObj.StepInc!=0)
           {
             double val;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using torneTec.EIF.Datamanager;
 using torneTec.EIF.GUI.Base;
+using torneTec.EIF.GUI.Definitions.Interfaces;
 using Xunit;
 
 namespace torneTec.EIF.Tests
@@ -78,6 +79,12 @@ namespace torneTec.EIF.Tests
       Assert.Equal("Engine(CanIf,Com,Rpm),Body(Dcm,DoorState)", Gui.Nodes(gui));
       Key(gui, Keys.Control | Keys.Z);
       Assert.Equal("4.1", Gui.Node(gui, "CanIf").GetAttribute("Version"));
+
+      // A question of one line is shown as well.
+      IFMessagesReplace replace = Gui.Get<IFMessagesReplace>("torneTec.EIF.ReplaceDialog");
+      IAsyncResult asked = Gui.Later(gui, () => { replace.ShowMe("Replace CanIf?"); System.Threading.SpinWait.SpinUntil(replace.ClosedMe); });
+      Gui.Press(Gui.Dialog<ReplaceDialog>(), "Yes", asked);
+      Assert.Equal(DialogResult.OK, replace.GetDialogClosedResult());
     }
 
     /// <summary>

@@ -119,6 +119,48 @@ namespace torneTec.EIF.Tests
       });
       Assert.Equal("37,50,Child:    half way,2 3 4,-1, pumped: False", seen);
       Assert.Null(Gui.Field<Form>(waitDialog, "waitDlg"));
+
+      // Another thread releases the parents while a child's message walks them.
+      Exception walked = Gui.Run(gui, () =>
+      {
+        IFMessagesProgress progress = waitDialog;
+        int[] tasks = Enumerable.Range(0, 3).Select(i => progress.GetProgressHandle("Task", 1)).ToArray();
+        Exception error = null;
+        Thread message = new Thread(() => { try { progress.AddMessage(tasks[2], 1, null, "last"); } catch (Exception e) { error = e; } });
+        lock (Gui.Field<System.Collections.IList>(waitDialog, "sendersObjs")[2])
+        {
+          message.Start();
+          SpinWait.SpinUntil(() => message.ThreadState == ThreadState.WaitSleepJoin);
+          progress.ReleaseProgressHandle(tasks[0]);
+          progress.ReleaseProgressHandle(tasks[1]);
+        }
+        message.Join();
+        progress.ReleaseProgressHandle(tasks[2]);
+        return error;
+      });
+      Assert.Null(walked);
+
+      // A handle taken on another thread while Stop closes the window gets a window of its own.
+      string reopened = Gui.Run(gui, () =>
+      {
+        IFMessagesProgress progress = waitDialog;
+        int first = progress.GetProgressHandle("First", 1);
+        ManualResetEvent held = new ManualResetEvent(false);
+        Gui.Field<Form>(waitDialog, "waitDlg").BeginInvoke(new Action(() => { held.Set(); Thread.Sleep(1000); }));
+        held.WaitOne();
+        int second = -1;
+        Thread taker = new Thread(() => { SpinWait.SpinUntil(() => Gui.Field<bool>(waitDialog, "doStop")); second = progress.GetProgressHandle("Second", 1); });
+        taker.IsBackground = true;
+        taker.Start();
+        progress.ReleaseProgressHandle(first);
+        bool taken = taker.Join(5000);
+        Form shown = Gui.Field<Form>(waitDialog, "waitDlg");
+        string result = taken + "," + (shown != null && Gui.Run(shown, () => shown.Controls.ContainsKey("progressBarTask" + second)));
+        progress.ReleaseProgressHandle(second);
+        return result;
+      });
+      Assert.Equal("True,True", reopened);
+      Assert.Null(Gui.Field<Form>(waitDialog, "waitDlg"));
     }
   }
 }
