@@ -9,7 +9,6 @@ using System.Threading;
 using torneTec.EIF.GUI.Definitions.Interfaces;
 namespace torneTec.EIF.GUI.Base
 {
- //#Start# ReplaceDialog
   public class ReplaceDialog : System.Windows.Forms.Form, torneTec.EIF.GUI.Definitions.Interfaces.IFMessagesReplace
   {
     /// <summary>
@@ -279,5 +278,4 @@ namespace torneTec.EIF.GUI.Base
 
     #endregion
   }
- //#End# ReplaceDialog
 }

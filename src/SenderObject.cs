@@ -6,7 +6,6 @@ using System.Diagnostics;
 
 namespace torneTec.EIF.GUI.Base
 {
- //#Start# SenderObject  
   internal class SenderObject
   {
     private string sender;
@@ -111,5 +110,4 @@ namespace torneTec.EIF.GUI.Base
 
     #endregion
   }
- //#End# SenderObject
 }

@@ -10,7 +10,6 @@ using torneTec.EIF.GUI.Base.Properties;
 
 namespace torneTec.EIF.GUI.Base
 {
- //#Start# WaitDialog
   public class WaitDialog : Form, IFMessagesProgress 
   {
     /// <summary>
@@ -538,5 +537,4 @@ namespace torneTec.EIF.GUI.Base
 
     #endregion
   }
- //#End# WaitDialog
 }
