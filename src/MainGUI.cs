@@ -53,7 +53,7 @@ namespace torneTec.EIF.GUI.Base
     private CustomTabCtrl tabControlRight;
     private System.Windows.Forms.CheckBox checkBoxSearchCaseSensitive;
     private IFMessages IFMsg;
-    private IFGUILibraryLoadControl ifTreeViewContolMiddle;
+    private IFGUILibraryLoadControl ifTreeViewControlMiddle;
     private IFGUILibrary ifGUILib;
     private System.Timers.Timer exitTimer;
     private System.Windows.Forms.Timer filterTimer;
@@ -483,7 +483,7 @@ namespace torneTec.EIF.GUI.Base
       {
         Environment.Exit(0);
       }
-      catch (Exception ex)
+      catch (Exception)
       {
       }
     }
@@ -544,7 +544,7 @@ namespace torneTec.EIF.GUI.Base
             title = "Configuration";
             // The middle control is kept so ClearSearchBuffer can reach its search buffer. When
             // several children report "middle", the last one wins.
-            ifTreeViewContolMiddle = loadControl;
+            ifTreeViewControlMiddle = loadControl;
             break;
           case "right":
             parent = tabControlRight;
@@ -688,7 +688,7 @@ namespace torneTec.EIF.GUI.Base
 
     public void ClearSearchBuffer()
     {
-      ((IFGUITreeViewSearch)ifTreeViewContolMiddle).ClearSearchBuffer();
+      ((IFGUITreeViewSearch)ifTreeViewControlMiddle).ClearSearchBuffer();
     }
     #endregion
     #region  Main form events (private)
