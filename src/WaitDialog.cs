@@ -188,19 +188,19 @@ namespace torneTec.EIF.GUI.Base
       while (waitDlg.Controls.Count > 0)
       {
         var control = waitDlg.Controls[0];
-        var labelnme = "labelTask";
-        var labelnmeVal = "progressBarTask";
-        if (control.Name.Contains(labelnme))
+        var labelNamePrefix = "labelTask";
+        var progressBarNamePrefix = "progressBarTask";
+        if (control.Name.Contains(labelNamePrefix))
         {
           var l = (Label)control;
-          int indx = Convert.ToInt32(control.Name.Substring(labelnme.Length));
+          int indx = Convert.ToInt32(control.Name.Substring(labelNamePrefix.Length));
           senText.Add(indx, l.Text);
         }
 
-        if (control.Name.Contains(labelnmeVal))
+        if (control.Name.Contains(progressBarNamePrefix))
         {
           var pb = (ProgressBar)control;
-          int indx = Convert.ToInt32(control.Name.Substring(labelnmeVal.Length));
+          int indx = Convert.ToInt32(control.Name.Substring(progressBarNamePrefix.Length));
           senVal.Add(indx, pb.Value);
         }
 
@@ -208,7 +208,6 @@ namespace torneTec.EIF.GUI.Base
         control.Dispose();
       }
 
-      int k = 0;
       System.Drawing.Point pt = new System.Drawing.Point(12, 9);
       foreach (var item in sendersKeys)
       {
@@ -239,7 +238,6 @@ namespace torneTec.EIF.GUI.Base
           prog.Value = val <= 100 ? val : 100;
         }
 
-        k++;
         // access Handle property to force hosted control creation
         IntPtr h1 = lab.Handle;
         IntPtr h2 = prog.Handle;
@@ -260,7 +258,7 @@ namespace torneTec.EIF.GUI.Base
       waitDlg.Invalidate();
       System.Windows.Forms.Application.DoEvents();
     }
-    #region StasticCalls
+    #region Progress calls
 
     /// <summary>
     /// Takes the lowest free handle number from 0 to 4 and returns -1 if all five are in use. Start
@@ -312,13 +310,13 @@ namespace torneTec.EIF.GUI.Base
       {
         Label lab=null;
         ProgressBar prog = null;
-        foreach (var ctrl in waitDlg.Controls)
+        foreach (Control ctrl in waitDlg.Controls)
         {
-          if ((ctrl as Control).Name == "labelTask" + progressHandle.ToString())
+          if (ctrl.Name == "labelTask" + progressHandle.ToString())
           {
             lab = (ctrl as Label);
           }
-          if ((ctrl as Control).Name == "progressBarTask" + progressHandle.ToString())
+          if (ctrl.Name == "progressBarTask" + progressHandle.ToString())
           {
             prog = (ctrl as ProgressBar);
           }
@@ -336,20 +334,18 @@ namespace torneTec.EIF.GUI.Base
             // "..." is added.
             if ((int)dc.MeasureString(text, fnt).Width>lab.Width)
             {
-              string s = text;
-              char[] chars = s.ToCharArray();
               int width;
               int ret=0;
-              for (int i = 0; i < chars.Length; i++)
+              for (int i = 0; i < text.Length; i++)
               {
-                width = (int)dc.MeasureString(s.Substring(0,i+1), fnt).Width;
+                width = (int)dc.MeasureString(text.Substring(0,i+1), fnt).Width;
                 if (width > lab.Width)
                 {
                   ret = i;
                   break;
                 }
               }
-              lab.Text = s.Substring(0,ret) + "...";
+              lab.Text = text.Substring(0,ret) + "...";
             }
             else
             {
@@ -415,11 +411,10 @@ namespace torneTec.EIF.GUI.Base
       }
 
       string newtext = text;
-      string txtid;
-      bool tmp= GetTextFromResource(textId, out txtid);
-      if (tmp)
+      string resourceText;
+      if (GetTextFromResource(textId, out resourceText))
       {
-        newtext = string.Format(txtid, args);
+        newtext = string.Format(resourceText, args);
       }
       else if (args != null && args.Length > 0)
       {
@@ -433,34 +428,34 @@ namespace torneTec.EIF.GUI.Base
       if (idx > 0)
       {
         bool first = true;
-        SenderObject newInstObj = item;
+        SenderObject childObj = item;
         while (--idx >= 0)
         {
-          SenderObject oldInstObj = parents[idx];
-          if (newInstObj.ThreadId == oldInstObj.ThreadId && oldInstObj.StepInc!=0)
+          SenderObject parentObj = parents[idx];
+          if (childObj.ThreadId == parentObj.ThreadId && parentObj.StepInc!=0)
           {
             double val;
             if (first)
             {
               // If the child's StepCount is 0, this divides by zero and gives Infinity, which
               // ApplyRangeCheck limits to 100.
-              val = oldInstObj.StepInc * (oldInstObj.CurrentStep + ((double)stepNo / (double)newInstObj.StepCount));
+              val = parentObj.StepInc * (parentObj.CurrentStep + ((double)stepNo / childObj.StepCount));
               first = false;
             }
             else
             {
-              val = oldInstObj.StepInc * (oldInstObj.CurrentStep + (newInstObj.CurrentValue / 100.0));
+              val = parentObj.StepInc * (parentObj.CurrentStep + (childObj.CurrentValue / 100.0));
             }
-            oldInstObj.CurrentValue = ApplyRangeCheck(val);
-            SetProgress(oldInstObj.ProgressHandle, null, oldInstObj.CurrentValue);
-            newInstObj = oldInstObj;
+            parentObj.CurrentValue = ApplyRangeCheck(val);
+            SetProgress(parentObj.ProgressHandle, null, parentObj.CurrentValue);
+            childObj = parentObj;
           }
         }
       }
 
       item.CurrentStep = stepNo;
       if (item.StepInc != 0)
-        item.CurrentValue = ApplyRangeCheck(item.StepInc * (stepNo));
+        item.CurrentValue = ApplyRangeCheck(item.StepInc * stepNo);
       SetProgress(progressHandle, item.Sender + ":    " + newtext, item.CurrentValue);
       System.Threading.Thread.Sleep(10);
     }
