@@ -189,22 +189,22 @@ namespace torneTec.EIF.GUI.Base
       //calculate max width of message, three lines
       //at the end add an additional 35 pixel 
       //to leave enough space at the borders of the label
-      string tmp = msgText;
+      string rest = msgText;
       // Each of the three lines is measured and the widest one is kept. A text with fewer lines
       // measures its last line again where a "\n" is missing.
       int nlPos= msgText.IndexOf("\n");
-      string firstLine = nlPos < 0 ? tmp : tmp.Substring(0, nlPos);
-      int len1 = TextRenderer.MeasureText(firstLine, this.Font).Width;
+      string line = nlPos < 0 ? rest : rest.Substring(0, nlPos);
+      int len1 = TextRenderer.MeasureText(line, this.Font).Width;
 
-      tmp = tmp.Substring(nlPos+1);
-      nlPos= tmp.IndexOf("\n");
-      firstLine = nlPos < 0 ? tmp : tmp.Substring(0, nlPos);
-      int len2 = TextRenderer.MeasureText(firstLine, this.Font).Width;
+      rest = rest.Substring(nlPos+1);
+      nlPos= rest.IndexOf("\n");
+      line = nlPos < 0 ? rest : rest.Substring(0, nlPos);
+      int len2 = TextRenderer.MeasureText(line, this.Font).Width;
       if (len1<len2)
         len1 = len2;
 
-      tmp= tmp.Substring(nlPos + 1);
-      int len3 = TextRenderer.MeasureText(tmp, this.Font).Width;
+      rest= rest.Substring(nlPos + 1);
+      int len3 = TextRenderer.MeasureText(rest, this.Font).Width;
       if (len1<len3)
         len1 = len3;
 
