@@ -35,8 +35,7 @@ namespace torneTec.EIF.GUI.Base
             this.textBoxFlags.Text = "";
             foreach (string s in this.flags)
             {
-                TextBox textBox;
-                (textBox = this.textBoxFlags).Text = textBox.Text + s + ", ";
+                this.textBoxFlags.Text += s + ", ";
             }
             // Drops the trailing ", " added after the last entry; with no entries there is nothing
             // to remove.
